@@ -15,6 +15,12 @@ namespace GrabEPG
 		/// </summary>
 		static String encoding = "UTF-8";
 
+		// The channel lists read each option's name from the text after it, so options stay empty.
+		static HttpHelper()
+		{
+			HtmlNode.ElementsFlags["option"] = HtmlElementFlag.Empty;
+		}
+
 		public static void UseEncoding(string name)
 		{
 			encoding = name;
@@ -36,6 +42,7 @@ namespace GrabEPG
 				StreamReader sr = new StreamReader(myResponse.GetResponseStream(), Encoding.GetEncoding(encoding));
 				HtmlDocument doc = new HtmlDocument();
 				doc.Load(myResponse.GetResponseStream(), Encoding.GetEncoding(encoding));
+				myResponse.Close();
 				return doc;
 			}
 			catch (Exception e)
@@ -70,6 +77,7 @@ namespace GrabEPG
 					return null;
 				HtmlDocument doc = new HtmlDocument();
 				doc.Load(sr);
+				myResponse.Close();
 				return doc;
 			}
 			catch (Exception)
