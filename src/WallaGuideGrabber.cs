@@ -21,7 +21,7 @@ namespace GrabEPG
 		public override void UpdateChannelsList(Channels channels)
 		{
 			// download page from walla website
-			HtmlAgilityPack.HtmlDocument doc = HttpHelper.Get("");
+			HtmlAgilityPack.HtmlDocument doc = HttpHelper.Get(BaseUrl.TrimEnd('/') + Channels.PageUrl);
 
 			// find the channel list
 			HtmlNodeCollection channelList = doc.DocumentNode.SelectNodes("//td[@class='bbr2 ch_name_td w2b']");
@@ -52,7 +52,7 @@ namespace GrabEPG
 			string ChanPage = string.Format(pagecode, chan.ID, ADay.ToString("yyyy-MM-dd"));
 
 			// parse the html site for program details
-			HtmlAgilityPack.HtmlDocument doc = HttpHelper.Get(ChanPage);
+			HtmlAgilityPack.HtmlDocument doc = HttpHelper.Get(BaseUrl.TrimEnd('/') + ChanPage);
 
 			//<tr><td colspan="6" class="hp">TV שידורי וואלה!ניהול | </td></tr>
 			//<table style="width:100%;" cellpadding="1" cellspacing="1" class="wp-0-b">
@@ -91,9 +91,7 @@ namespace GrabEPG
 					programme epgitem = new programme();
 					epgitem.channel = chan.ID;
 
-					// ToShortDateString follows the current culture, so the date format in
-					// StartTime depends on the machine settings.
-					epgitem.StartTime = ADay.ToShortDateString() + " " + strtime;
+					epgitem.StartTime = ADay.ToString("dd/MM/yyyy") + " " + strtime;
 					epgitem.Title = title;
 					epgitem.description = "";
 

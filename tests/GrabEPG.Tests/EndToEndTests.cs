@@ -171,5 +171,18 @@ namespace GrabEPG.Tests
 				Assert.Equal("http://www.ynet.co.il/PicServer/150/1.gif", (string)xmltv.Root.Elements("channel").Last().Element("icon").Attribute("src"));
 			}
 		}
+
+		[Fact]
+		public void WallaDatesTheProgrammeAfterMidnightNextDay()
+		{
+			using (GrabRun run = new GrabRun("walla"))
+			{
+				XDocument xmltv = run.GrabAll();
+				string today = DateTime.UtcNow.ToString("yyyyMMdd"), tomorrow = DateTime.UtcNow.AddDays(1).ToString("yyyyMMdd");
+				Assert.Equal(new[] { today + "0600", today + "2000", today + "2130", today + "2345", tomorrow + "0030" },
+					GrabRun.Programmes(xmltv, "111").Select(p => ((string)p.Attribute("start")).Replace(" +0000", "")));
+				Assert.Equal("שידור חוזר Rerun", (string)GrabRun.At(xmltv, "111", "0030", 1).Element("title"));
+			}
+		}
 	}
 }
