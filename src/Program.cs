@@ -60,8 +60,8 @@ namespace GrabEPG
 			xmltv.WriteToFile(Settings.XmlFilename);
 			
 			TimeSpan ts = DateTime.Now - FromTime;
-			// Minutes is only the minutes part of the span, so a 75-minute run prints 15.
-			Console.WriteLine("processing time was {0} min", ts.Minutes );
+			// TotalMinutes counts the whole run, so a 75-minute run prints 75.
+			Console.WriteLine("processing time was {0} min", (int)ts.TotalMinutes );
 		}
 
 
