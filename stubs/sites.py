@@ -85,7 +85,7 @@ def hot(path, query, form):
         if progs is None:
             return None
         number = [c[2] for c in CHANNELS if c[0] == chan][0]
-        rows = [(i, p) for i, p in enumerate(progs)][(page - 1) * 10:page * 10]
+        rows = list(enumerate(progs))[(page - 1) * 10:page * 10]
         head = '<input type="hidden" value="%d"/>' % page
         if not rows:
             return head + '<p id="noData">אין נתונים</p>'
