@@ -34,7 +34,7 @@ namespace GrabEPG
 
         public HotGuideGrabber()
         {
-			
+			base.BaseUrl = BaseUrl;
         }
 
 		public override void UpdateChannelsList(Channels channels)
@@ -80,7 +80,7 @@ namespace GrabEPG
 			string timeZone = String.Format(" +{0:00}00", localOffset.Hours);
 
 			// scrape the data
-			string day = String.Format("{0:dd/MM/yyyy}", ADay);
+			string day = String.Format(CultureInfo.InvariantCulture, "{0:dd/MM/yyyy}", ADay);
 			int pageSize = 10,
 				nread = pageSize,
 				page = 1;
@@ -123,9 +123,9 @@ namespace GrabEPG
 
 					string onclick = node.Attributes["onclick"].Value;
 					// The row's onclick holds "...Id=<number>';"; everything after "Id=" is kept
-					// and the last character removed, e.g. "Id=1258546'" gives "1258546".
+					// and the closing quote and semicolon removed, e.g. "Id=1258546';" gives "1258546".
 					string showid = onclick.Remove(0, onclick.IndexOf("Id=") + 3);
-					showid = showid.Remove(showid.Length - 1);
+					showid = showid.TrimEnd('\'', ';');
 
 					//  item      			* - site
 					//					  	<tr class="even" onclick="window.location = 'showTime.aspx?LineUpId=1258546';">
@@ -218,6 +218,11 @@ namespace GrabEPG
 			//	</td>
 			//</tr>
 			HtmlNode longdesc = doc.DocumentNode.SelectSingleNode("/html[1]/body[1]/div[2]/div[3]/div[4]/div[1]/table[1]/tbody[1]/tr[1]/td[1]");
+			if (longdesc == null)
+			{
+				Console.Write("!");
+				return;
+			}
 			Description = longdesc.InnerText.Trim();
 			prog.description = Description;
 		}
@@ -291,7 +296,7 @@ namespace GrabEPG
 					// The season is the trailing number of the title after the split, e.g. "Name
 					// 3" gives season 3 and title "Name".
 					AProg.season = Int32.Parse(mtch3.Value.Remove(0, 1));
-					AProg.Title = AProg.Title.Remove(AProg.Title.IndexOf(mtch3.Value));
+					AProg.Title = AProg.Title.Remove(mtch3.Index);
 				}
 
 				// split out the episode number

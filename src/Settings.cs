@@ -61,9 +61,8 @@ namespace GrabEPG
             try
             {
             XmlSerializer serializer = new XmlSerializer(typeof(TSettings));
-            TextReader textReader = new StreamReader(filename);
-            Settings = (TSettings)serializer.Deserialize(textReader);
-            textReader.Close();
+            using (TextReader textReader = new StreamReader(filename))
+                Settings = (TSettings)serializer.Deserialize(textReader);
             // Keeps the actual path, so a later Save() writes back to the same file.
             Settings.ConfFilename = filename;
             }

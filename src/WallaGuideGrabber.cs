@@ -13,6 +13,7 @@ namespace GrabEPG
 
         public WallaGuideGrabber()
         {
+			base.BaseUrl = BaseUrl;
 		}
 
 		static string[] genres = { "",

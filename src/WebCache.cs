@@ -38,7 +38,7 @@ namespace GrabEPG
             // Any exception stops loading, and the entries read before it are kept. This includes
             // a line without '|', a duplicate key, or a missing file.
             try {
-            StreamReader f = File.OpenText(filename);
+            using (StreamReader f = File.OpenText(filename)) {
             string [] keyvalue = new string[2];
             char [] delimiterChars = {'|'};
             while (!f.EndOfStream)
@@ -53,6 +53,7 @@ namespace GrabEPG
                 }
             }
             f.Close();
+            }
             } catch {}
         }
         

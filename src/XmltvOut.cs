@@ -55,7 +55,7 @@ namespace GrabEPG
 		private void WriteChannelToStream(channel ch)
 		{
 			outStream.WriteLine("<channel id=\"" + ch.ID.Trim() + "\">");
-			outStream.WriteLine("    <display-name>" + ch.name + "</display-name>");
+			outStream.WriteLine("    <display-name>" + EscapeMarkup(ch.name) + "</display-name>");
 			if ((ch.channelnum != null) && (ch.channelnum != "")) 
 			    outStream.WriteLine("    <display-name>" + ch.channelnum + "</display-name>");
 			if ((ch.icon != null) && (ch.icon != ""))
@@ -70,12 +70,11 @@ namespace GrabEPG
 			System.IFormatProvider format = new System.Globalization.CultureInfo("he-IL", true);
 			// add time zone
 			System.TimeZone tz = System.TimeZone.CurrentTimeZone;
-			DateTime now = DateTime.Now;
-			TimeSpan ts = tz.GetUtcOffset(now);
-			// Uses only whole hours of the current UTC offset, always signed "+". For example, a 2
-			// hour offset gives " +0200".
-			string offset = string.Format(" +{0:00}00", ts.Hours);
 			DateTime d = DateTime.Parse(prog.StartTime, format, System.Globalization.DateTimeStyles.NoCurrentDateDefault);
+			TimeSpan ts = tz.GetUtcOffset(d);
+			// The UTC offset at the programme's start, signed, in hours and minutes. For example, a 2
+			// hour offset gives " +0200".
+			string offset = string.Format(" {0}{1:hhmm}", ts < TimeSpan.Zero ? "-" : "+", ts);
 			// For example, 5 March 2024 at 21:30 gives "202403052130 +0200".
 			string start = string.Format("{0:yyyyMMddHHmm}", d) + offset;
 			
@@ -84,15 +83,15 @@ namespace GrabEPG
 			outStream.Write("channel=\"{0}\" ", prog.channel.Trim());
 			outStream.WriteLine(">");
 			
-			outStream.WriteLine("    <title>{0}</title>", prog.Title.Trim());
+			outStream.WriteLine("    <title>{0}</title>", EscapeMarkup(prog.Title.Trim()));
 			if (prog.subtitle != "")
-				outStream.WriteLine("    <sub-title>{0}</sub-title>", prog.subtitle.Trim());
+				outStream.WriteLine("    <sub-title>{0}</sub-title>", EscapeMarkup(prog.subtitle.Trim()));
 			if (prog.description != "")
-				outStream.WriteLine("    <desc>{0}</desc>", prog.description);
+				outStream.WriteLine("    <desc>{0}</desc>", EscapeMarkup(prog.description));
 			if (prog.ganre != "")
-				outStream.WriteLine("    <category>{0}</category>", prog.ganre);
+				outStream.WriteLine("    <category>{0}</category>", EscapeMarkup(prog.ganre));
 			if (prog.EpisodeName != "") // 43/111
-				outStream.WriteLine("    <episode-num system=\"onscreen\">{0}</episode-num>", prog.EpisodeName);
+				outStream.WriteLine("    <episode-num system=\"onscreen\">{0}</episode-num>", EscapeMarkup(prog.EpisodeName));
 			if (prog.episode > 0)
 				outStream.WriteLine("    <episode-num system=\"xmltv_ns\">{0}.{1}.0/0</episode-num>", prog.season-1, prog.episode-1);
 			if (prog.HDTV)
@@ -109,7 +108,7 @@ namespace GrabEPG
                 foreach (string item in cast)
                 {
                     if (item.Trim() != "")
-                        outStream.WriteLine("    <actor>{0}</actor>", item);
+                        outStream.WriteLine("    <actor>{0}</actor>", EscapeMarkup(item));
                 }
 				outStream.WriteLine("    </credits>");
 			}
@@ -129,6 +128,14 @@ namespace GrabEPG
             s = s.Replace("''","\"");
             s = s.Replace("``","\"");
             return s;
+        }
+
+        /// <summary>
+        /// Scraped text keeps its HTML entities, so only '&lt;' and '&gt;' are escaped here.
+        /// </summary>
+        private string EscapeMarkup(string text)
+        {
+            return text.Replace("<", "&lt;").Replace(">", "&gt;");
         }
 		
 

@@ -13,6 +13,7 @@ namespace GrabEPG
 
 		public YesGuideGrabber()
         {
+			base.BaseUrl = BaseUrl;
 		}
 
 		static string[] genres = { "",
@@ -75,7 +76,7 @@ namespace GrabEPG
 
 			// The site expects the channel ID padded to ten characters; the spaces are escaped as
 			// %20 below.
-			string pageurl = "/yestvguide/Channel.aspx?chnl_id=" + chan.ID.PadRight(10) + "&week_num=1&date=" + ADay.ToString("dd/MM/yyyy");
+			string pageurl = "/yestvguide/Channel.aspx?chnl_id=" + chan.ID.PadRight(10) + "&week_num=1&date=" + ADay.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
 			string cashedName = BaseUrl + pageurl.Replace(" ", "%20");
 			List<programme> result = new List<programme>();
 

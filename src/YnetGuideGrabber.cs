@@ -13,6 +13,7 @@ namespace GrabEPG
 
 		public YnetGuideGrabber()
         {
+			base.BaseUrl = BaseUrl;
 		}
 
 		static string[] genres = { "",
@@ -43,7 +44,7 @@ namespace GrabEPG
         {
 			string action = BaseUrl + "/home/0,7340,L-1422,00.html";
 
-			string date = String.Format("{0:dd/MM/yyyy}", ADay);
+			string date = String.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:dd/MM/yyyy}", ADay);
 			// Form fields for a full-day search: a duration of 1440 minutes from the given date on
 			// one channel.
 			string data = "hdnSearchType=0&hdnDurationTime=1440&lstDate=" + date + "&lstTime=&lstPackages=&lstChannels=" + chan.ID + "&lstFields=&txtSearchStr=";
@@ -71,13 +72,13 @@ namespace GrabEPG
 
 			HtmlNodeCollection lst = doc.DocumentNode.SelectNodes("//table[@style='line-height:16pt']");
 			HtmlNode ms = null;
-			if (lst == null)
+			// A page with fewer than two matching tables holds no schedule.
+			if (lst == null || lst.Count < 2)
 				return result;
 
 			foreach (HtmlNode node in lst)
 			{
-				// Only the second matching table holds the schedule; if there is just one, ms
-				// stays null.
+				// Only the second matching table holds the schedule.
 				if (lst.IndexOf(node) != 1)
 					continue;
 				ms = node;
@@ -143,6 +144,11 @@ namespace GrabEPG
 
 			// scrape for the show details
 			HtmlNodeCollection nodes = doc.DocumentNode.SelectNodes("//font[@class='text12']");
+			if (nodes == null)
+			{
+				Console.Write("!");
+				return;
+			}
 			string mid = nodes[0].InnerText.Trim();
 			prog.description = mid;
 		}

@@ -24,8 +24,8 @@ DAY = [
     ("21:30", "הסנדק - The Godfather", "", "סרט", "דרמת פשע"),
     ("23:45", "מהדורת לילה Night News", "", "חדשות וענייני שעה", "חדשות הלילה"),
 ]
-# channel 112 has more programmes than one page of hot's search holds
-UPDATES = [("%02d:00" % h, "מבזק Update", "", "חדשות וענייני שעה", "מבזק חדשות") for h in range(8, 16)]
+# channel 112 has more programmes than one page of hot's search holds; the news flashes have no description
+UPDATES = [("%02d:00" % h, "מבזק Update", "", "חדשות וענייני שעה", "") for h in range(8, 16)]
 # walla's day runs past midnight
 LATE = ("00:30", "שידור חוזר Rerun", "", "בידור וסרטי מוסיקה", "")
 
@@ -93,16 +93,18 @@ def hot(path, query, form):
         for n, (i, p) in enumerate(rows):
             # the cells sit at odd child indexes, whitespace text between them
             logo = '<img alt="" width="40" height="30" src="\\Images\\Logos\\ch %s.gif">' % chan if n == 0 else ""
-            body += ('<tr class="even" onclick="window.location = \'showTime.aspx?LineUpId=%s\'">\n'
+            body += ('<tr class="even" onclick="window.location = \'showTime.aspx?LineUpId=%s\';">\n'
                      '<td>%s</td>\n<td>%s</td>\n<td>%s</td>\n<td>%s</td>\n<td> %s %s</td>\n</tr>\n'
                      % (program_id(chan, day, i), logo, number, title(p), p[3], day.strftime("%d/%m/%Y"), p[0]))
         return head + "<table><tbody><tr><th>תוכנית</th></tr>\n%s</tbody></table>" % body
     if path == "/heb/TV/TVGuide/ShowTime/.aspx":
         prog = find_program(query["LineUpId"][0])
         if prog is not None:
+            # a programme without a description gets the page without its table
+            table = ('<table><tbody><tr valign="top"><td colspan="2" class="normal">\n%s\n'
+                     '</td></tr></tbody></table>' % prog[4]) if prog[4] else ""
             return ('<html><body><div></div><div><div></div><div></div><div><div></div><div></div><div></div>'
-                    '<div><div><table><tbody><tr valign="top"><td colspan="2" class="normal">\n%s\n'
-                    '</td></tr></tbody></table></div></div></div></div></body></html>' % prog[4])
+                    '<div><div>%s</div></div></div></div></body></html>' % table)
 
 
 def walla(path, query, form):
@@ -133,18 +135,20 @@ def ynet(path, query, form):
         chan = form["lstChannels"][0]
         day = datetime.strptime(form["lstDate"][0], "%d/%m/%Y")
         progs = schedule(chan)
-        if progs is not None:
-            # the time stands 24 characters into its cell
-            rows = "".join('<tr><td><a href="/Ext/App/Ency/Items/CdaEncyNavigation/1,9607,%s,00.html">%s</a></td>'
-                           '<td>%s%s</td></tr>' % (program_id(chan, day, i), title(p, " - "), " " * 24, p[0])
-                           for i, p in enumerate(progs))
-            return ('<html><body><img src="/PicServer/%s/1.gif">'
-                    '<table style="line-height:16pt"><tr><td>תוצאות</td></tr></table>'
-                    '<table style="line-height:16pt">%s</table></body></html>' % (chan, rows))
+        # the time stands 24 characters into its cell
+        rows = "".join('<tr><td><a href="/Ext/App/Ency/Items/CdaEncyNavigation/1,9607,%s,00.html">%s</a></td>'
+                       '<td>%s%s</td></tr>' % (program_id(chan, day, i), title(p, " - "), " " * 24, p[0])
+                       for i, p in enumerate(progs or []))
+        # a channel without listings gets the results page without the schedule table
+        table = '<table style="line-height:16pt">%s</table>' % rows if progs else ""
+        return ('<html><body><img src="/PicServer/%s/1.gif">'
+                '<table style="line-height:16pt"><tr><td>תוצאות</td></tr></table>'
+                '%s</body></html>' % (chan, table))
     if path.startswith("/Ext/App/Ency/Items/CdaAppEncyTVProgram/1,9607,L-") and path.endswith(",00.html"):
         prog = find_program(path.split(",")[2][2:])
         if prog is not None:
-            return '<html><body><font class="text12">\n%s\n</font></body></html>' % prog[4]
+            # a programme without a description gets the page without it
+            return '<html><body>%s</body></html>' % ('<font class="text12">\n%s\n</font>' % prog[4] if prog[4] else "")
 
 
 SITES = {"www.yes.co.il": yes, "www.hot.net.il": hot, "tv.walla.co.il": walla, "www.ynet.co.il": ynet}

@@ -148,9 +148,12 @@ namespace GrabEPG.Tests
 				Assert.Equal(12, GrabRun.Programmes(xmltv, "112").Count);
 				Assert.Equal("http://www.hot.net.il/Images/Logos/ch%20150.gif", (string)xmltv.Root.Elements("channel").Last().Element("icon").Attribute("src"));
 
+				Assert.Null(GrabRun.At(xmltv, "112", "0800").Element("desc"));
+
 				Assert.Equal(20, run.Asked("/ShowTime/"));
 				run.Grab();
-				Assert.Equal(20, run.Asked("/ShowTime/"));
+				// The cache keeps no blank description, so only the eight news flashes are asked again.
+				Assert.Equal(28, run.Asked("/ShowTime/"));
 				XElement cached = GrabRun.At(XDocument.Load(Path.Combine(run.Dir, "out.xml")), "111", "2000");
 				Assert.Equal("עורך דין מסתבך.  ", (string)cached.Element("desc"));
 			}
@@ -169,6 +172,17 @@ namespace GrabEPG.Tests
 				Assert.Equal("1.6.0/0", (string)series.Element("episode-num"));
 				Assert.Equal("דרמת פשע", (string)GrabRun.At(xmltv, "112", "2130").Element("desc"));
 				Assert.Equal("http://www.ynet.co.il/PicServer/150/1.gif", (string)xmltv.Root.Elements("channel").Last().Element("icon").Attribute("src"));
+				Assert.Null(GrabRun.At(xmltv, "112", "0800").Element("desc"));
+
+				// A channel the site has no listings for gets a page without the schedule table.
+				string chanfile = Path.Combine(run.Dir, "my.channels");
+				XDocument channels = XDocument.Load(chanfile);
+				XElement gone = new XElement(channels.Root.Elements("channel").First());
+				gone.Element("ID").Value = "999";
+				channels.Root.Add(gone);
+				channels.Save(chanfile);
+				run.Grab();
+				Assert.Equal(4, GrabRun.Programmes(XDocument.Load(Path.Combine(run.Dir, "out.xml")), "111").Count);
 			}
 		}
 

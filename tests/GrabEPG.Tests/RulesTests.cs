@@ -68,7 +68,7 @@ namespace GrabEPG.Tests
 			programs.ProgList.Add(new programme
 			{
 				channel = "111", StartTime = "05/03/2024 21:30", Title = "הבורר", season = 3, episode = 5,
-				director = "במאי", actors = "שחקן א|שחקן ב| ", HDTV = true
+				director = "במאי", actors = "שחקן א|שחקן ב| ", HDTV = true, description = "מתח <b>גיל < 18</b>"
 			});
 			programs.ProgList.Add(new programme { StartTime = "05/03/2024 22:00", Title = "בלי ערוץ" });
 			programs.ProgList.Add(new programme { channel = "111", Title = "בלי שעה" });
@@ -78,7 +78,8 @@ namespace GrabEPG.Tests
 			new XmltvOut(channels, programs).WriteToFile(file);
 			string xml = File.ReadAllText(file);
 
-			string offset = string.Format(" +{0:00}00", TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now).Hours);
+			TimeSpan utc = TimeZone.CurrentTimeZone.GetUtcOffset(new DateTime(2024, 3, 5, 21, 30, 0));
+			string offset = string.Format(" {0}{1:hhmm}", utc < TimeSpan.Zero ? "-" : "+", utc);
 			Assert.Contains("<programme start=\"202403052130" + offset + "\" channel=\"111\" >", xml);
 			Assert.Single(Regex.Matches(xml, "<programme "));
 			Assert.Contains("<episode-num system=\"xmltv_ns\">2.4.0/0</episode-num>", xml);
@@ -86,6 +87,7 @@ namespace GrabEPG.Tests
 			Assert.Contains("<quality>HDTV</quality>", xml);
 			Assert.Contains("<channel id=\"111\">", xml);
 			Assert.DoesNotContain("<channel id=\"112\">", xml);
+			Assert.Equal("מתח <b>גיל < 18</b>", (string)System.Xml.Linq.XDocument.Load(file).Root.Element("programme").Element("desc"));
 		}
 
 		[Fact]
