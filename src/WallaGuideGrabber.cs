@@ -31,7 +31,7 @@ namespace GrabEPG
 				HtmlNode td = node.SelectSingleNode("a");
 				// The channel ID is the three characters starting at offset 7 of the link;
 				// Substring throws if the link is shorter than ten characters.
-				String chanid = td.Attributes["href"].Value.Substring(7, 3);// 0562/149
+				String chanid = td.Attributes["href"].Value.Substring(7, 3);
 				if (chanid == "")
 					continue;
 				channel chan = channels.FindOrCreateChannel(chanid);

@@ -90,7 +90,7 @@ namespace GrabEPG
 				outStream.WriteLine("    <desc>{0}</desc>", EscapeMarkup(prog.description));
 			if (prog.ganre != "")
 				outStream.WriteLine("    <category>{0}</category>", EscapeMarkup(prog.ganre));
-			if (prog.EpisodeName != "") // 43/111
+			if (prog.EpisodeName != "")
 				outStream.WriteLine("    <episode-num system=\"onscreen\">{0}</episode-num>", EscapeMarkup(prog.EpisodeName));
 			if (prog.episode > 0)
 				outStream.WriteLine("    <episode-num system=\"xmltv_ns\">{0}.{1}.0/0</episode-num>", prog.season-1, prog.episode-1);
