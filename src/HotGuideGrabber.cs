@@ -12,8 +12,8 @@ namespace GrabEPG
     {
 		public String BaseUrl = "http://www.hot.net.il";
 		/// <summary>
-		/// Indexed in parallel with hebgnr: the Hebrew label at position i maps to the English
-		/// category at the same position.
+		/// Indexed in parallel with hebrewGenres: the Hebrew label at position i maps to the
+		/// English category at the same position.
 		/// </summary>
 		static string[] genres = { "",
  			"movie", "series", "sports", "children", "documentary", "news", "entertainment"
@@ -22,7 +22,7 @@ namespace GrabEPG
 		/// <summary>
 		/// Must keep the same length and order as genres; TranslateGenre walks both with one index.
 		/// </summary>
-		static string[] hebgnr = { "&nbsp;", 
+		static string[] hebrewGenres = { "&nbsp;", 
 									"סרט",
 									"סדרה",
 									"ספורט",
@@ -368,7 +368,7 @@ namespace GrabEPG
 			// convert hebrew to yemot categories
 			for (int i = 0; i < genres.Length; i++)
 			{
-				if (p == hebgnr[i])
+				if (p == hebrewGenres[i])
 					return genres[i];
 			}
 			return p;

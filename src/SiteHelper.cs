@@ -51,9 +51,9 @@ namespace GrabEPG
             prog.description = HttpHelper.Encode(prog.description);
         }
 
-        static public void PostProcess(programme proga)
+        static public void PostProcess(programme prog)
         {
-            site.PostProcess(proga);
+            site.PostProcess(prog);
         }
 
         /// <summary>

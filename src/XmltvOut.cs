@@ -42,7 +42,7 @@ namespace GrabEPG
 			foreach (programme P in MyPrograms.ProgList)
 			{
 					// Written in list order, i.e. grouped by channel and then by day.
-					WriteProgrammeToStram(P);
+					WriteProgrammeToStream(P);
 			}
 			
 			// end tag
@@ -63,7 +63,7 @@ namespace GrabEPG
 			outStream.WriteLine("</channel>");
 		}
 		
-		private void WriteProgrammeToStram(programme prog)
+		private void WriteProgrammeToStream(programme prog)
 		{
 		    // Entries missing a channel, start time or title are skipped entirely.
 		    if ((prog.channel == "") || (prog.StartTime == "") || (prog.Title == "")) return;

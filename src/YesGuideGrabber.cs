@@ -45,8 +45,8 @@ namespace GrabEPG
 			}
 
 			// try to get the channel number and icons
-			HtmlNode linst = doc.DocumentNode.SelectSingleNode("//div[@id='Wc_ChannelScheduleNew1_divAllSched']");
-			HtmlNodeCollection chlist = linst.ChildNodes;
+			HtmlNode scheduleDiv = doc.DocumentNode.SelectSingleNode("//div[@id='Wc_ChannelScheduleNew1_divAllSched']");
+			HtmlNodeCollection chlist = scheduleDiv.ChildNodes;
 			foreach (HtmlNode node in chlist)
 			{
 				string type = "";
@@ -77,13 +77,13 @@ namespace GrabEPG
 			// The site expects the channel ID padded to ten characters; the spaces are escaped as
 			// %20 below.
 			string pageurl = "/yestvguide/Channel.aspx?chnl_id=" + chan.ID.PadRight(10) + "&week_num=1&date=" + ADay.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
-			string cashedName = BaseUrl + pageurl.Replace(" ", "%20");
+			string url = BaseUrl + pageurl.Replace(" ", "%20");
 			List<programme> result = new List<programme>();
 
 			// scrape the data
 			try
 			{
-				HtmlDocument doc = HttpHelper.Get(cashedName);
+				HtmlDocument doc = HttpHelper.Get(url);
 
 				HtmlNodeCollection children = doc.DocumentNode.SelectSingleNode("//table[@class='channelTimeTbl']").ChildNodes;
 				foreach (HtmlNode child in children)
@@ -114,9 +114,9 @@ namespace GrabEPG
 		/// </summary>
 		private static string Windows1255ToUtf8(string text)
 		{
-			Encoding ascii = Encoding.GetEncoding("Windows-1255");
-			byte[] latinBytes = ascii.GetBytes(text);
-			String resultText = Encoding.GetEncoding("UTF-8").GetString(latinBytes);
+			Encoding windows1255 = Encoding.GetEncoding("Windows-1255");
+			byte[] bytes = windows1255.GetBytes(text);
+			String resultText = Encoding.GetEncoding("UTF-8").GetString(bytes);
 			return resultText;
 		}
 

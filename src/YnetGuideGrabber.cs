@@ -71,7 +71,7 @@ namespace GrabEPG
 			}
 
 			HtmlNodeCollection lst = doc.DocumentNode.SelectNodes("//table[@style='line-height:16pt']");
-			HtmlNode ms = null;
+			HtmlNode schedule = null;
 			// A page with fewer than two matching tables holds no schedule.
 			if (lst == null || lst.Count < 2)
 				return result;
@@ -81,11 +81,11 @@ namespace GrabEPG
 				// Only the second matching table holds the schedule.
 				if (lst.IndexOf(node) != 1)
 					continue;
-				ms = node;
+				schedule = node;
 			}
 
-			HtmlNodeCollection chilnodes = ms.SelectNodes("tr");
-			foreach (HtmlNode child in chilnodes)
+			HtmlNodeCollection rows = schedule.SelectNodes("tr");
+			foreach (HtmlNode child in rows)
 			{
 				string title = child.SelectSingleNode("td/a").InnerText;
 				// The time sits at a fixed offset: five characters from position 24 of the cell
