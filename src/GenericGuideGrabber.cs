@@ -58,8 +58,7 @@ namespace GrabEPG
 
 		public string HttpEncodeObsolite(string text)
 		{
-			string result = "";
-			result = text;
+			string result = text;
 			result = result.Replace("&", "&amp;");
 			result = result.Replace("''", "\"");
 			result = result.Replace("``", "\"");

@@ -72,12 +72,6 @@ namespace GrabEPG
 
 			// notice the hebrew culture
 			var hebrewCulture = new CultureInfo("he-IL", true);
-			TimeZone localZone = TimeZone.CurrentTimeZone;
-			DateTime currentDate = DateTime.Now;
-			TimeSpan localOffset = localZone.GetUtcOffset(currentDate);
-			// Only the whole hours of the local offset are formatted, with a fixed "+" sign, e.g.
-			// an offset of 3 hours gives " +0300".
-			string timeZone = String.Format(" +{0:00}00", localOffset.Hours);
 
 			// scrape the data
 			string day = String.Format(CultureInfo.InvariantCulture, "{0:dd/MM/yyyy}", ADay);
@@ -92,7 +86,7 @@ namespace GrabEPG
 			// costs one extra request that ends on the page or no-data check.
 			while (nread == pageSize)
 			{
-				string url = "http://www.hot.net.il/PageHandlers/LineUpAdvanceSearch.aspx" +
+				string url = BaseUrl + "/PageHandlers/LineUpAdvanceSearch.aspx" +
 					"?text=&channel="+ chan.ID +"&genre=-1&ageRating=-1&publishYear=-1&productionCountry=-1" +
 					"&startDate=" + day + " 00:00:00&endDate=" + day + " 00:00:00&startTime=" + day + " 00:00:00" +
 					"&endTime="+ day +" 23:59:00&currentPage=1&pageSize="+ pageSize +"&isOrderByDate=false&lcid=1037&pageIndex="+ page +"#";
@@ -167,7 +161,7 @@ namespace GrabEPG
 					if (chan.icon == null || chan.icon == "")
 					{
 						HtmlNode logonode = doc.DocumentNode.SelectSingleNode("/table[1]/tbody[1]/tr[2]/td[1]/img[1]/@src[1]");
-						chan.icon = "http://www.hot.net.il" + logonode.Attributes[3].Value;
+						chan.icon = BaseUrl + logonode.Attributes[3].Value;
 						chan.icon = chan.icon.Replace("\\", "/");
 						chan.icon = chan.icon.Replace(" ", "%20");
 					}
@@ -186,7 +180,7 @@ namespace GrabEPG
 
 					prog.StartTime = txttime[1] + " " + txttime[2];
 
-					prog._link = showid.ToString();
+					prog._link = showid;
 
 					result.Add(prog);
 
@@ -203,12 +197,9 @@ namespace GrabEPG
 		{
 			// parse the showtime page
 			string ShowId = prog._link;
-			string Description = "";
-			string ShortDescription = "";
-
 
 			// scrape the data
-			string url = "http://www.hot.net.il/heb/TV/TVGuide/ShowTime/.aspx?LineUpId=" + ShowId;
+			string url = BaseUrl + "/heb/TV/TVGuide/ShowTime/.aspx?LineUpId=" + ShowId;
 			HtmlDocument doc = HttpHelper.Get(url);
 			HttpHelper.WriteToFile(doc, "details.html");
 
@@ -223,8 +214,7 @@ namespace GrabEPG
 				Console.Write("!");
 				return;
 			}
-			Description = longdesc.InnerText.Trim();
-			prog.description = Description;
+			prog.description = longdesc.InnerText.Trim();
 		}
 
 		public override void PostProcess(programme AProg)

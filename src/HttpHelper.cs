@@ -39,7 +39,6 @@ namespace GrabEPG
 				myRequest.KeepAlive = true;
 				HttpWebResponse myResponse = (HttpWebResponse)myRequest.GetResponse();
 
-				StreamReader sr = new StreamReader(myResponse.GetResponseStream(), Encoding.GetEncoding(encoding));
 				HtmlDocument doc = new HtmlDocument();
 				doc.Load(myResponse.GetResponseStream(), Encoding.GetEncoding(encoding));
 				myResponse.Close();
@@ -91,8 +90,7 @@ namespace GrabEPG
 		/// </summary>
 		public static string Encode(string text)
 		{
-			string result = "";
-			result = text;
+			string result = text;
 			result = result.Replace("&", "&amp;");
 			result = result.Replace("''", "\"");
 			result = result.Replace("``", "\"");

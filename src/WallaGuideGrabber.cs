@@ -64,7 +64,6 @@ namespace GrabEPG
 			foreach (HtmlNode section in sections)
 			{
 				// Only the second wp-0-b table holds the schedule; the others are layout.
-				int i = sections.IndexOf(section);
 				if (sections.IndexOf(section) != 1)
 					continue;
 
@@ -105,10 +104,7 @@ namespace GrabEPG
 
 		public override void GrabShowDetails(programme prog)
 		{
-			string ShowId = prog._link;
-			string Description = "";
-
-			prog.description = Description;
+			prog.description = "";
 		}
 
 		/// <summary>

@@ -122,8 +122,7 @@ namespace GrabEPG
         /// </summary>
         public string HttpEncode(string text)
         {
-            string s = "";
-            s = text;
+            string s = text;
             s = s.Replace("&","&amp;");
             s = s.Replace("''","\"");
             s = s.Replace("``","\"");

@@ -63,7 +63,7 @@ namespace GrabEPG
 					type = m.Groups[1].Value;
 
 				// create the channel in the configuration 
-				channel ch = channels.FindOrCreateChannel(ID); ;
+				channel ch = channels.FindOrCreateChannel(ID);
 				ch.channelnum = num;
 				// update icon
 				ch.icon = icon.Replace("..", this.BaseUrl);
@@ -116,16 +116,12 @@ namespace GrabEPG
 		{
 			Encoding windows1255 = Encoding.GetEncoding("Windows-1255");
 			byte[] bytes = windows1255.GetBytes(text);
-			String resultText = Encoding.GetEncoding("UTF-8").GetString(bytes);
-			return resultText;
+			return Encoding.GetEncoding("UTF-8").GetString(bytes);
 		}
 
 		public override void GrabShowDetails(programme prog)
         {
-			string ShowId = prog._link;
-			string Description = "";
-
-			prog.description = Description;
+			prog.description = "";
 		}
 
 		public string MySubString(string text, string prefix, string sufix)

@@ -22,7 +22,7 @@ namespace GrabEPG
 		public override void UpdateChannelsList(Channels channels)
 		{
 			// download the page for scraping
-			HtmlDocument doc = HttpHelper.Get("http://www.ynet.co.il/home/0,7340,L-1421,00.html");
+			HtmlDocument doc = HttpHelper.Get(BaseUrl + "/home/0,7340,L-1421,00.html");
 
 			// find the control which holds the channel list
 			HtmlNode channelList = doc.DocumentNode.SelectSingleNode("//select[@name='lstChannels']");
@@ -128,12 +128,11 @@ namespace GrabEPG
         {
 			string MaxLink = prog._link;
 			string[] arr = MaxLink.Split(',');
-			string url = BaseUrl + "/Ext/App/Ency/Items/CdaEncyNavigation/{0},{1},{2},{3}.html";
 			// Only the third and fourth link parts are used in the program page URL; the link must
 			// hold at least four comma-separated parts.
-			string url2 = BaseUrl + "/Ext/App/Ency/Items/CdaAppEncyTVProgram/1,9607,L-{2},{3}.html";
+			string url = BaseUrl + "/Ext/App/Ency/Items/CdaAppEncyTVProgram/1,9607,L-{2},{3}.html";
 
-			string fullurl = String.Format(url2, arr[0], arr[1], arr[2], arr[3]);
+			string fullurl = String.Format(url, arr[0], arr[1], arr[2], arr[3]);
 
 			HtmlDocument doc = HttpHelper.Get(fullurl);
 			if (doc.DocumentNode == null || doc.DocumentNode.OuterHtml == null)
@@ -149,8 +148,7 @@ namespace GrabEPG
 				Console.Write("!");
 				return;
 			}
-			string mid = nodes[0].InnerText.Trim();
-			prog.description = mid;
+			prog.description = nodes[0].InnerText.Trim();
 		}
 
 		public string MySubString(string text, string prefix, string sufix)
